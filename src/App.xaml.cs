@@ -3,7 +3,6 @@ using quavoza.top0CameraTool.CameraApi.Preset;
 using quavoza.top0CameraTool.DeviceFunction.APP;
 using quavoza.top0CameraTool.Models.Camera;
 using quavoza.top0CameraTool.Models.Universal;
-using quavoza.top0CameraTool.Pages;
 using quavoza.top0CameraTool.TOP0CommonTools;
 
 namespace quavoza.top0CameraTool

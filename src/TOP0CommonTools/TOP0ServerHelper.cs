@@ -11,7 +11,7 @@ namespace quavoza.top0CameraTool.TOP0CommonTools
     {
         private static readonly string version = "7.07.001";
         private static readonly string platform = "macos";
-        private static readonly string top0ServerHost = "https://api.vendor.example";
+        public static readonly string top0ServerHost = Environment.GetEnvironmentVariable("TOP0_SERVER_HOST") ?? "https://api.vendor.example";
 
         public static TOP0VersionMsg GetVersionMsg()
         {

@@ -1,5 +1,5 @@
 using quavoza.top0CameraTool.TOP0CommonTools;
-using quavoza.top0CameraTool.Models;
+using Camera = quavoza.top0CameraTool.Models.Camera;
 
 namespace quavoza.top0CameraTool.Views;
 

@@ -1,0 +1,8 @@
+namespace quavoza.top0CameraTool.Models.APP
+{
+    public class NavigationItemModel
+    {
+        public string Icon { get; set; }
+        public string Text { get; set; }
+    }
+}
