@@ -1,0 +1,9 @@
+// Starts the stand-ins on 127.0.0.1 and prints their ports: the camera (what the app drives) and the vendor's server.
+using quavoza.top0CameraTool.Stubs;
+
+var camera = new CameraStandIn();
+camera.Start();
+Console.WriteLine($"Camera stand-in: add the camera 127.0.0.1, HTTP port {camera.HttpPort}, web user {camera.WebUser} / {camera.WebPassword}");
+Console.WriteLine($"  VISCA TCP port {camera.NetworkConf["ptzport"]}");
+Console.WriteLine("Press Ctrl+C to stop.");
+Thread.Sleep(Timeout.Infinite);
