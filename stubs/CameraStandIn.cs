@@ -1,6 +1,6 @@
 // Stand-in for the camera, the device the app drives; not the camera's firmware.
 // On 127.0.0.1 it serves the HTTP CGI (param.cgi, Basic authentication with the web user) and VISCA over TCP
-// at its ptzport, the UDP search, and keeps the state that they read and change. Started by Program.cs or in-process by the tests.
+// at its ptzport, the UDP search, the upgrade port, and keeps the state that they read and change. Started by Program.cs or in-process by the tests.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -67,6 +67,7 @@ namespace quavoza.top0CameraTool.Stubs
             HttpPort = HttpStandIn.Start(HandleCgi);
             StartStreamListeners();
             StartSearchListener();
+            StartUpgradeListener();
         }
 
         /// <summary>

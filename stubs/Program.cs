@@ -6,5 +6,10 @@ camera.Start();
 Console.WriteLine($"Camera stand-in: add the camera 127.0.0.1, HTTP port {camera.HttpPort}, web user {camera.WebUser} / {camera.WebPassword}");
 Console.WriteLine($"  VISCA TCP port {camera.NetworkConf["ptzport"]}");
 Console.WriteLine($"  search UDP port {CameraStandIn.SearchPort}: start the app with TOP0_SEARCH_ADDRESS=127.0.0.1");
+Console.WriteLine($"  upgrade TCP port {CameraStandIn.UpgradePort}");
+
+var server = new VendorServerStandIn();
+server.Start();
+Console.WriteLine($"Vendor server stand-in: start the app with TOP0_SERVER_HOST=http://127.0.0.1:{server.Port}");
 Console.WriteLine("Press Ctrl+C to stop.");
 Thread.Sleep(Timeout.Infinite);

@@ -71,29 +71,29 @@ public partial class View_Support : ContentView
     {
         Dispatcher.Dispatch(new Action(() =>
         {
-            webView_KnowledgeBase.Source = new Uri("https://api.vendor.example/topadvertise/index4pc.html");
+            webView_KnowledgeBase.Source = new Uri(TOP0ServerHelper.top0ServerHost + "/topadvertise/index4pc.html");
         }));
     }
 
     private void ShowTypes()
 	{
-		string responseStr = HttpHelper.Get("https://api.vendor.example/api/Knowledge/GetTypeList?hasContent=1", "");
+		string responseStr = HttpHelper.Get(TOP0ServerHelper.top0ServerHost + "/api/Knowledge/GetTypeList?hasContent=1", "");
         if ((isFirstLoad && string.IsNullOrEmpty(responseStr)) || !responseStr.Contains("typeid"))
 		{
             Thread.Sleep(500);
-            responseStr = HttpHelper.Get("https://api.vendor.example/api/Knowledge/GetTypeList?hasContent=1", "");
+            responseStr = HttpHelper.Get(TOP0ServerHelper.top0ServerHost + "/api/Knowledge/GetTypeList?hasContent=1", "");
         }
 
         if ((isFirstLoad && string.IsNullOrEmpty(responseStr)) || !responseStr.Contains("typeid"))
         {
             Thread.Sleep(1000);
-            responseStr = HttpHelper.Get("https://api.vendor.example/api/Knowledge/GetTypeList?hasContent=1", "");
+            responseStr = HttpHelper.Get(TOP0ServerHelper.top0ServerHost + "/api/Knowledge/GetTypeList?hasContent=1", "");
         }
 
         if ((isFirstLoad && string.IsNullOrEmpty(responseStr)) || !responseStr.Contains("typeid"))
         {
             Thread.Sleep(1000);
-            responseStr = HttpHelper.Get("https://api.vendor.example/api/Knowledge/GetTypeList?hasContent=1", "");
+            responseStr = HttpHelper.Get(TOP0ServerHelper.top0ServerHost + "/api/Knowledge/GetTypeList?hasContent=1", "");
         }
 
         if (string.IsNullOrEmpty(responseStr) || !responseStr.Contains("typeid"))
@@ -196,7 +196,7 @@ public partial class View_Support : ContentView
 			{
 				webView_KnowledgeBase.Source = tempHTMLWebViewSource_Loading;
 			}));
-			string responseStr = HttpHelper.Get("https://api.vendor.example/api/Knowledge/GetArticleInfo?articleid=" + articleId, "");
+			string responseStr = HttpHelper.Get(TOP0ServerHelper.top0ServerHost + "/api/Knowledge/GetArticleInfo?articleid=" + articleId, "");
             if (string.IsNullOrEmpty(responseStr) || !responseStr.Contains("articlecontent"))
             {
                 TOP0CameraToolMessage.ShowAlert("Failed to open article, please try again.\r\nYou can also visit https://www.vendor.example for more content and support", "quavoza Camera Tool", "OK", "ShowAlert");
@@ -235,7 +235,7 @@ public partial class View_Support : ContentView
 
 	private void ShowSearchList(string key)
 	{
-        string responseStr = HttpHelper.Get("https://api.vendor.example/api/Knowledge/SearchArticleList?key=" + Uri.EscapeDataString(key), "");
+        string responseStr = HttpHelper.Get(TOP0ServerHelper.top0ServerHost + "/api/Knowledge/SearchArticleList?key=" + Uri.EscapeDataString(key), "");
         if (string.IsNullOrEmpty(responseStr) || !responseStr.Contains("articleid"))
         {
             TOP0CameraToolMessage.ShowAlert("No articles found. Please modify the keywords and try again.\r\nYou can also visit https://www.vendor.example for more content and support", "quavoza Camera Tool", "OK", "ShowAlert");

@@ -15,6 +15,7 @@ namespace quavoza.top0CameraTool.Tests
     static class StandIns
     {
         public static CameraStandIn Camera;
+        public static VendorServerStandIn VendorServer;
 
         [ModuleInitializer]
         internal static void Start()
@@ -22,6 +23,9 @@ namespace quavoza.top0CameraTool.Tests
             Environment.SetEnvironmentVariable("TOP0_SEARCH_ADDRESS", "127.0.0.1");
             Camera = new CameraStandIn();
             Camera.Start();
+            VendorServer = new VendorServerStandIn();
+            VendorServer.Start();
+            Environment.SetEnvironmentVariable("TOP0_SERVER_HOST", $"http://127.0.0.1:{VendorServer.Port}");
         }
 
         /// <summary>
