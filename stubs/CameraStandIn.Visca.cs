@@ -1,5 +1,5 @@
 // Stand-in for the camera: its VISCA over TCP (camera address 1). It decodes the power, pan/tilt, home, zoom, focus
-// and OSD menu commands, keeps their state, and answers acknowledge and completion, or an error for what it does not know.
+// preset and OSD menu commands, keeps their state, and answers acknowledge and completion, or an error for what it does not know.
 using System.Diagnostics;
 using System.Net.Sockets;
 
@@ -34,6 +34,9 @@ namespace quavoza.top0CameraTool.Stubs
         public int MenuLevel { get; private set; }
         public int MenuRow { get; private set; }
         public int MenuColumn { get; private set; }
+
+        //Preset number: pan, tilt, zoom
+        readonly Dictionary<int, (double, double, double)> presets = new();
 
         readonly Stopwatch motionClock = Stopwatch.StartNew();
 
@@ -119,6 +122,17 @@ namespace quavoza.top0CameraTool.Stubs
                     }
                     FocusDirection = focus == 0 ? 0 : (focus & 0xF0) == 0x20 ? 1 : -1;
                     FocusSpeed = focus & 0x0F;
+                    return null;
+                case [0x04, 0x3F, var presetAction and (0x01 or 0x02), var presetNo and < 0x80]:
+                    if (presetAction == 0x01)
+                    {
+                        presets[presetNo] = (PanPosition, TiltPosition, ZoomPosition);
+                    }
+                    else if (presets.TryGetValue(presetNo, out var position))
+                    {
+                        PanDirection = TiltDirection = ZoomDirection = 0;
+                        (PanPosition, TiltPosition, ZoomPosition) = position;
+                    }
                     return null;
                 case [0x04, 0x38, var mode and (0x02 or 0x03)]:
                     AutoFocus = mode == 0x02;

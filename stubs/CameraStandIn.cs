@@ -1,5 +1,5 @@
 // Stand-in for the camera, the device the app drives; not the camera's firmware.
-// On 127.0.0.1 it serves the HTTP CGI (param.cgi, Basic authentication with the web user) and VISCA over TCP
+// On 127.0.0.1 it serves the HTTP CGI (param.cgi: device, network, video and image conf, Basic authentication with the web user) and VISCA over TCP
 // at its ptzport, the UDP search, the upgrade port, and keeps the state that they read and change. Started by Program.cs or in-process by the tests.
 using System.Net;
 using System.Net.Sockets;
@@ -60,6 +60,15 @@ namespace quavoza.top0CameraTool.Stubs
             ["stream2_bitrate"] = "1024",
         };
 
+        public readonly Dictionary<string, string> ImageConf = new()
+        {
+            ["bright"] = "7",
+            ["contrast"] = "7",
+            ["saturation"] = "7",
+            ["sharpness"] = "5",
+            ["hue"] = "7",
+        };
+
         readonly object stateLock = new object();
 
         public void Start()
@@ -112,6 +121,13 @@ namespace quavoza.top0CameraTool.Stubs
                         return;
                     case "get_video_conf":
                         HttpStandIn.Reply(context, 200, Format(VideoConf));
+                        return;
+                    case "get_image_conf":
+                        HttpStandIn.Reply(context, 200, Format(ImageConf));
+                        return;
+                    case "post_image_value" when args.Length == 3 && ImageConf.ContainsKey(args[1]) && int.TryParse(args[2], out int value) && value >= 0 && value <= 14:
+                        ImageConf[args[1]] = value.ToString();
+                        HttpStandIn.Reply(context, 200, "{\"result\":\"success\"}");
                         return;
                     case "post_network_other_conf":
                         string form = new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd();

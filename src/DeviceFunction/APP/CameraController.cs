@@ -3,6 +3,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using quavoza.top0CameraTool.CameraApi.OSD;
+using quavoza.top0CameraTool.CameraApi.Preset;
 using quavoza.top0CameraTool.Models.Camera;
 using quavoza.top0CameraTool.TOP0CommonTools;
 
@@ -53,6 +54,15 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
             OSDRight,
             EnterOSD,
             ReturnOSD,
+        }
+
+        public enum ImageSettingType
+        {
+            Brightness,
+            Contrast,
+            Saturation,
+            Sharpness,
+            Hue,
         }
 
         public bool isConnect = false;
@@ -184,6 +194,16 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
             });
         }
 
+        public bool SetPreset(int presetNo)
+        {
+            return SendViscaCommand(PresetCommand.SetPreset(presetNo));
+        }
+
+        public bool CallPreset(int presetNo)
+        {
+            return SendViscaCommand(PresetCommand.CallPreset(presetNo));
+        }
+
         /// <summary>
         /// Send the command and read the camera's replies: true on its completion (or an acknowledge alone),
         /// false on an error or no reply
@@ -300,6 +320,34 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
                 SecondStream_FPS = videoConf.GetValueOrDefault("stream2_fps"),
                 SecondStream_BitRate = videoConf.GetValueOrDefault("stream2_bitrate"),
             };
+        }
+
+        /// <summary>
+        /// The image values of the connected camera; null on failure
+        /// </summary>
+        public CameraImageInfo GetCurrentCameraImageMsg()
+        {
+            var imageConf = currentCamera == null ? null : GetCameraConf(currentCamera, "get_image_conf", out _);
+            try
+            {
+                return imageConf == null ? null : JObject.FromObject(imageConf).ToObject<CameraImageInfo>();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public bool SetImageValue(ImageSettingType settingType, int value)
+        {
+            if (currentCamera == null)
+            {
+                return false;
+            }
+            //The keys of the camera's CGI
+            string mode = settingType == ImageSettingType.Brightness ? "bright" : settingType.ToString().ToLower();
+            string response = Http4AuthHelper.TOPGet(CgiUrl(currentCamera.CameraAddress, currentCamera.CameraPort, $"post_image_value&{mode}&{value}"), Encoding.UTF8, currentCamera.WebUIUid, currentCamera.WebUIPwd);
+            return response.ToLower().Contains("success");
         }
 
         CameraNetInfo GetCameraNetMsg(CameraInfo camera)
