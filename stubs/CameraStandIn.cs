@@ -1,6 +1,6 @@
 // Stand-in for the camera, the device the app drives; not the camera's firmware.
 // On 127.0.0.1 it serves the HTTP CGI (param.cgi: device, network, video and image conf, Basic authentication with the web user) and VISCA over TCP
-// at its ptzport, the UDP search, the upgrade port, and keeps the state that they read and change. Started by Program.cs or in-process by the tests.
+// at its ptzport, RTSP at its rtspport, the UDP search, the upgrade port, and keeps the state that they read and change. Started by Program.cs or in-process by the tests.
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -201,6 +201,7 @@ namespace quavoza.top0CameraTool.Stubs
         void StartStreamListeners()
         {
             streamListeners.Add(Listen("ptzport", ServeVisca));
+            streamListeners.Add(Listen("rtspport", ServeRtsp));
         }
 
         void StopStreamListeners()

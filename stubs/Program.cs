@@ -4,7 +4,7 @@ using quavoza.top0CameraTool.Stubs;
 var camera = new CameraStandIn();
 camera.Start();
 Console.WriteLine($"Camera stand-in: add the camera 127.0.0.1, HTTP port {camera.HttpPort}, web user {camera.WebUser} / {camera.WebPassword}");
-Console.WriteLine($"  VISCA TCP port {camera.NetworkConf["ptzport"]}");
+Console.WriteLine($"  VISCA TCP port {camera.NetworkConf["ptzport"]}, RTSP port {camera.NetworkConf["rtspport"]} (streams /1 and /2)");
 Console.WriteLine($"  search UDP port {CameraStandIn.SearchPort}: start the app with TOP0_SEARCH_ADDRESS=127.0.0.1");
 Console.WriteLine($"  upgrade TCP port {CameraStandIn.UpgradePort}");
 

@@ -30,13 +30,14 @@ namespace quavoza.top0CameraTool.Tests
         {
             var controller = Connect(out var camera);
             var speeds = camera.CameraProperty;
+            var (pan, tilt) = (Camera.PanPosition, Camera.TiltPosition);
 
             Assert.True(controller.PanAndTiltControl(CameraController.PanAndTiltControlType.UpRight, speeds.Speed_Pan, speeds.Speed_Tilt));
             Assert.Equal((1, 1, 12, 10), (Camera.PanDirection, Camera.TiltDirection, Camera.PanSpeed, Camera.TiltSpeed));
             Thread.Sleep(20);
             Assert.True(controller.PanAndTiltControl(CameraController.PanAndTiltControlType.Stop, speeds.Speed_Pan, speeds.Speed_Tilt));
             Assert.Equal((0, 0), (Camera.PanDirection, Camera.TiltDirection));
-            Assert.True(Camera.PanPosition > 0 && Camera.TiltPosition > 0);
+            Assert.True(Camera.PanPosition > pan && Camera.TiltPosition > tilt);
             Assert.True(controller.PanAndTiltControl(CameraController.PanAndTiltControlType.Home, speeds.Speed_Pan, speeds.Speed_Tilt));
             Assert.Equal((0.0, 0.0), (Camera.PanPosition, Camera.TiltPosition));
 

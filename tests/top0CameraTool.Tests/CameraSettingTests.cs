@@ -50,6 +50,7 @@ namespace quavoza.top0CameraTool.Tests
             Assert.Equal((0, "rtmp://10.0.0.5/live/b", 0, 1), (netInfo.rtmp2_en, netInfo.rtmp2_mrl, netInfo.rtmp2_video_en, netInfo.rtmp2_audio_en));
             Assert.Equal((rtspPort, 1), (netInfo.rtspport, netInfo.rtsp_auth_en));
             Assert.Equal((1, 9001, 2, "0123456789ab"), (netInfo.srt_en, netInfo.srt_port, netInfo.srt_passsid, netInfo.srt_passstr));
+            Assert.True(controller.Reboot());
 
             var streams = controller.GetCurrentCameraRTSPSettingMsg();
             Assert.Equal(("H264", "1920x1080", "30", "8192"), (streams.FirstStream_Protocol, streams.FirstStream_Resolution, streams.FirstStream_FPS, streams.FirstStream_BitRate));

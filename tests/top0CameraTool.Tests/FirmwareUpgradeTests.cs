@@ -39,7 +39,7 @@ namespace quavoza.top0CameraTool.Tests
         }
 
         [Fact]
-        public void OnlineFirmwareIsDownloadedCheckedAndUpgradesTheCamera()
+        public async Task OnlineFirmwareIsDownloadedCheckedAndUpgradesTheCamera()
         {
             Connect(out var camera);
             var version = camera.CameraVersionInfo;
@@ -47,7 +47,7 @@ namespace quavoza.top0CameraTool.Tests
 
             var firmwareMsg = JsonConvert.DeserializeObject<TOP0FirmwareMsg>(TOP0ServerHelper.GetFirmwareMsg(version.CameraModel, version.CameraSOCVersion, version.CameraARMVersion));
             Assert.Equal(("F53.HI", true), (firmwareMsg.model, firmwareMsg.hasNewVersion));
-            byte[] firmware = new HttpClient().GetByteArrayAsync(TOP0ServerHelper.GetFirmwareFile(version.CameraModel, firmwareMsg.md5, version.CameraSOCVersion, version.CameraARMVersion)).Result;
+            byte[] firmware = await new HttpClient().GetByteArrayAsync(TOP0ServerHelper.GetFirmwareFile(version.CameraModel, firmwareMsg.md5, version.CameraSOCVersion, version.CameraARMVersion));
             Assert.Equal(firmwareMsg.md5, Convert.ToHexString(MD5.HashData(firmware)).ToLower());
 
             var socket = Transfer(firmware, firmwareMsg.md5);

@@ -323,6 +323,14 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
         }
 
         /// <summary>
+        /// The device conf of the connected camera (model, versions, device and client id); null on failure
+        /// </summary>
+        public Dictionary<string, string> GetCurrentCameraDeviceMsg()
+        {
+            return currentCamera == null ? null : GetCameraConf(currentCamera, "get_device_conf", out _);
+        }
+
+        /// <summary>
         /// The image values of the connected camera; null on failure
         /// </summary>
         public CameraImageInfo GetCurrentCameraImageMsg()
