@@ -40,7 +40,7 @@ namespace quavoza.top0CameraTool
             SaveConfig();
         }
 
-        private void SaveConfig()
+        public static void SaveConfig()
         {
             ConfigHelper.SaveConfig(new TOP0ConfigInfo
             {

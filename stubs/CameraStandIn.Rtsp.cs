@@ -36,8 +36,7 @@ namespace quavoza.top0CameraTool.Stubs
                 string method = requestLine[0], path = new Uri(requestLine[1]).AbsolutePath.TrimEnd('/');
                 string answer = $"RTSP/1.0 200 OK\r\nCSeq: {request.GetValueOrDefault("CSeq")}\r\n";
                 int streamNo = path.StartsWith("/1") ? 1 : path.StartsWith("/2") ? 2 : 0;
-                string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{WebUser}:{WebPassword}"));
-                if (NetworkConf["rtsp_auth_en"] == "1" && request.GetValueOrDefault("Authorization") != expected)
+                if (NetworkConf["rtsp_auth_en"] == "1" && request.GetValueOrDefault("Authorization") != BasicAuthorization)
                 {
                     answer = answer.Replace("200 OK", "401 Unauthorized") + "WWW-Authenticate: Basic realm=\"camera\"\r\n\r\n";
                 }

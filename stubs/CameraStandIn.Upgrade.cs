@@ -2,7 +2,6 @@
 // Package: cmd (1 byte), model (int), ack (int), filename (256 bytes), filesize (int), buf (64 bytes), packed.
 // 'Q' ack 10 answers the MODEL/SOC/ARM lines, 'Q' ack 9 the model; 'U' answers 0 (1 when too large), takes the file,
 // answers 3, then 5 or 6 from the file's MD5 against buf, then 7 with the versions of the image's MODEL/SOC/ARM lines (8 when it is not for this model).
-using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
@@ -18,26 +17,7 @@ namespace quavoza.top0CameraTool.Stubs
 
         void StartUpgradeListener()
         {
-            var listener = new TcpListener(IPAddress.Loopback, UpgradePort);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    var client = listener.AcceptTcpClient();
-                    new Thread(() =>
-                    {
-                        try
-                        {
-                            ServeUpgrade(client.GetStream());
-                        }
-                        catch (Exception)
-                        {
-                        }
-                        client.Dispose();
-                    }) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
+            Listen(UpgradePort, client => ServeUpgrade(client.GetStream()));
         }
 
         void ServeUpgrade(NetworkStream stream)

@@ -14,6 +14,9 @@ namespace quavoza.top0CameraTool.Stubs
         public int HttpPort { get; private set; }
         public int RebootCount { get; private set; }
 
+        //The Authorization header of the web user (HTTP CGI, and RTSP where rtsp_auth_en is on)
+        string BasicAuthorization => "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{WebUser}:{WebPassword}"));
+
         //The answers of get_device_conf, get_network_conf and get_video_conf
         public readonly Dictionary<string, string> DeviceConf = new()
         {
@@ -99,9 +102,7 @@ namespace quavoza.top0CameraTool.Stubs
                 HttpStandIn.Reply(context, 404, "Not Found");
                 return;
             }
-            string authorization = context.Request.Headers["Authorization"] ?? string.Empty;
-            string expected = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes($"{WebUser}:{WebPassword}"));
-            if (authorization != expected)
+            if (context.Request.Headers["Authorization"] != BasicAuthorization)
             {
                 context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"camera\"");
                 HttpStandIn.Reply(context, 401, "Unauthorized");
@@ -156,13 +157,12 @@ namespace quavoza.top0CameraTool.Stubs
         }
 
         /// <summary>
-        /// Listen at the port of the network conf; a port of 0 takes a free one and writes it into the conf
+        /// Serve each client of the port of 127.0.0.1 (0: a free one) on its own thread
         /// </summary>
-        TcpListener Listen(string confKey, Action<TcpClient> serve)
+        TcpListener Listen(int port, Action<TcpClient> serve)
         {
-            var listener = new TcpListener(IPAddress.Loopback, int.Parse(NetworkConf[confKey]));
+            var listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
-            NetworkConf[confKey] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
             new Thread(() =>
             {
                 try
@@ -198,10 +198,17 @@ namespace quavoza.top0CameraTool.Stubs
         readonly List<TcpListener> streamListeners = new();
         readonly List<TcpClient> streamClients = new();
 
+        /// <summary>
+        /// VISCA and RTSP at the ports of the network conf; a port of 0 takes a free one and writes it into the conf
+        /// </summary>
         void StartStreamListeners()
         {
-            streamListeners.Add(Listen("ptzport", ServeVisca));
-            streamListeners.Add(Listen("rtspport", ServeRtsp));
+            foreach (var (confKey, serve) in new (string, Action<TcpClient>)[] { ("ptzport", ServeVisca), ("rtspport", ServeRtsp) })
+            {
+                var listener = Listen(int.Parse(NetworkConf[confKey]), serve);
+                NetworkConf[confKey] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
+                streamListeners.Add(listener);
+            }
         }
 
         void StopStreamListeners()

@@ -1,7 +1,7 @@
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using quavoza.top0CameraTool.TOP0ServerTools;
 
 namespace quavoza.top0CameraTool.TOP0CommonTools
 {
@@ -291,13 +291,8 @@ namespace quavoza.top0CameraTool.TOP0CommonTools
             }
             string realm = Regex.Match(authenticate, "realm=\"([^\"]*)\"").Groups[1].Value;
             string nonce = Regex.Match(authenticate, "nonce=\"([^\"]*)\"").Groups[1].Value;
-            string response = Md5($"{Md5($"{userName}:{realm}:{password}")}:{nonce}:{Md5($"{method}:{url}")}");
+            string response = EncryptHelper.Md5($"{EncryptHelper.Md5($"{userName}:{realm}:{password}")}:{nonce}:{EncryptHelper.Md5($"{method}:{url}")}");
             return $"Digest username=\"{userName}\", realm=\"{realm}\", nonce=\"{nonce}\", uri=\"{url}\", response=\"{response}\"";
-        }
-
-        static string Md5(string text)
-        {
-            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text))).ToLower();
         }
 
         string ReadLine()

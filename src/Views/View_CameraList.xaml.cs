@@ -1,6 +1,5 @@
 using quavoza.top0CameraTool.CameraApi.Preset;
 using quavoza.top0CameraTool.Models.Camera;
-using quavoza.top0CameraTool.Models.Universal;
 using quavoza.top0CameraTool.TOP0CommonTools;
 
 namespace quavoza.top0CameraTool.Views;
@@ -75,10 +74,7 @@ public partial class View_CameraList : ContentView
     /// </summary>
     void SaveCameraList()
     {
-        ConfigHelper.SaveConfig(new TOP0ConfigInfo
-        {
-            CameraList = App.cameraList
-        });
+        App.SaveConfig();
         TOP0CameraToolMessage.InvokeNotifyEvent("RefreshingCameraList");
         RefreshCameraList();
     }

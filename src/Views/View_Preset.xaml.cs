@@ -1,4 +1,3 @@
-using quavoza.top0CameraTool.Models.Universal;
 using quavoza.top0CameraTool.TOP0CommonTools;
 
 namespace quavoza.top0CameraTool.Views;
@@ -85,10 +84,7 @@ public partial class View_Preset : ContentView
         }
         int presetIndex = picker_Preset.SelectedIndex;
         App.currentSelectCamera.CameraPositionInfo[presetIndex].PositionName = presetName;
-        ConfigHelper.SaveConfig(new TOP0ConfigInfo
-        {
-            CameraList = App.cameraList
-        });
+        App.SaveConfig();
         RefreshPresetList(presetIndex);
     }
 }
