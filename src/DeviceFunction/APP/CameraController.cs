@@ -284,7 +284,7 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
             {
                 return false;
             }
-            return !string.IsNullOrEmpty(Http4AuthHelper.TOPGet(CgiUrl(currentCamera.CameraAddress, currentCamera.CameraPort, "post_reboot"), Encoding.UTF8, currentCamera.WebUIUid, currentCamera.WebUIPwd));
+            return !string.IsNullOrEmpty(SendCgi(currentCamera, "post_reboot"));
         }
 
         /// <summary>
@@ -354,7 +354,7 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
             }
             //The keys of the camera's CGI
             string mode = settingType == ImageSettingType.Brightness ? "bright" : settingType.ToString().ToLower();
-            string response = Http4AuthHelper.TOPGet(CgiUrl(currentCamera.CameraAddress, currentCamera.CameraPort, $"post_image_value&{mode}&{value}"), Encoding.UTF8, currentCamera.WebUIUid, currentCamera.WebUIPwd);
+            string response = SendCgi(currentCamera, $"post_image_value&{mode}&{value}");
             return response.ToLower().Contains("success");
         }
 
@@ -382,7 +382,7 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
         /// </summary>
         static Dictionary<string, string> GetCameraConf(CameraInfo camera, string command, out string answer)
         {
-            answer = Http4AuthHelper.TOPGet(CgiUrl(camera.CameraAddress, camera.CameraPort, command), Encoding.UTF8, camera.WebUIUid, camera.WebUIPwd);
+            answer = SendCgi(camera, command);
             if (string.IsNullOrEmpty(answer))
             {
                 return null;
@@ -395,9 +395,12 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
             return conf;
         }
 
-        static string CgiUrl(string cameraAddress, int cameraPort, string command)
+        /// <summary>
+        /// The camera's answer to the CGI command, with its web user; an empty string on failure
+        /// </summary>
+        static string SendCgi(CameraInfo camera, string command)
         {
-            return $"http://{cameraAddress}:{cameraPort}/cgi-bin/param.cgi?{command}";
+            return Http4AuthHelper.TOPGet($"http://{camera.CameraAddress}:{camera.CameraPort}/cgi-bin/param.cgi?{command}", Encoding.UTF8, camera.WebUIUid, camera.WebUIPwd);
         }
 
         #endregion
