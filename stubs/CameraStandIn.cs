@@ -187,7 +187,7 @@ namespace quavoza.top0CameraTool.Stubs
                         }) { IsBackground = true }.Start();
                     }
                 }
-                catch (SocketException)
+                catch (Exception ex) when (ex is SocketException or InvalidOperationException)
                 {
                     //stopped
                 }

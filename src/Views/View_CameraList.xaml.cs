@@ -18,6 +18,7 @@ public partial class View_CameraList : ContentView
     void RefreshCameraList()
     {
         listView_CameraList.ItemsSource = new List<CameraInfo>(App.cameraList);
+        listView_CameraList.SelectedItem = null;
         selectedCamera = null;
         txt_CameraName.Text = string.Empty;
         txt_CameraIP.Text = string.Empty;

@@ -1,5 +1,4 @@
 using quavoza.top0CameraTool.TOP0CommonTools;
-using Microsoft.Maui.Platform;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 namespace quavoza.top0CameraTool.Views;
 

@@ -39,7 +39,7 @@ public partial class View_LocalVideoRecord : ContentView
             {
                 //The RTSP address as the Livestream page builds it
                 string rtspUrl = netInfo.rtsp_auth_en == 1
-                    ? $"rtsp://{camera.WebUIUid}:{camera.WebUIPwd}@{camera.CameraAddress}:{netInfo.rtspport}/{streamNo}"
+                    ? $"rtsp://{Uri.EscapeDataString(camera.WebUIUid)}:{Uri.EscapeDataString(camera.WebUIPwd)}@{camera.CameraAddress}:{netInfo.rtspport}/{streamNo}"
                     : $"rtsp://{camera.CameraAddress}:{netInfo.rtspport}/{streamNo}";
                 isStarted = helper.StartRecord(rtspUrl, filePath);
             }

@@ -1,4 +1,5 @@
 using quavoza.top0CameraTool.DeviceFunction.APP;
+using quavoza.top0CameraTool.Stubs;
 using Xunit;
 using static quavoza.top0CameraTool.Tests.StandIns;
 
@@ -66,6 +67,21 @@ namespace quavoza.top0CameraTool.Tests
             Assert.False(controller.PanAndTiltControl(CameraController.PanAndTiltControlType.Left, 12, 10));
             Assert.True(controller.PowerON());
             Assert.True(controller.PanAndTiltControl(CameraController.PanAndTiltControlType.Stop, 12, 10));
+        }
+
+        [Fact]
+        public void PanReachesTheCameraAfterARebootAndOnANewVISCAPort()
+        {
+            var controller = Connect(out _);
+
+            Assert.True(controller.Reboot());
+            Assert.True(controller.PanAndTiltControl(CameraController.PanAndTiltControlType.Left, 12, 10));
+            Assert.Equal(-1, Camera.PanDirection);
+
+            Assert.True(CameraSettingTests.PostNetworkOtherConf($"ptzport={HttpStandIn.FreePort()}"));
+            Assert.True(controller.Reboot());
+            Assert.True(controller.PanAndTiltControl(CameraController.PanAndTiltControlType.Stop, 12, 10));
+            Assert.Equal(0, Camera.PanDirection);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Text;
-using quavoza.top0CameraTool.DeviceFunction.APP;
 using quavoza.top0CameraTool.Stubs;
 using quavoza.top0CameraTool.TOP0CommonTools;
 using Xunit;
@@ -12,14 +11,14 @@ namespace quavoza.top0CameraTool.Tests
     /// </summary>
     public class CameraSettingTests
     {
-        static bool PostNetworkOtherConf(string postData)
+        internal static bool PostNetworkOtherConf(string postData)
         {
             string response = Http4AuthHelper.TOPPost($"http://127.0.0.1:{Camera.HttpPort}/cgi-bin/param.cgi?post_network_other_conf", postData, Encoding.UTF8, "admin", "admin");
             return response.ToLower().Contains("result") && response.ToLower().Contains("success");
         }
 
         [Fact]
-        public void ControlPortsAndONVIFAreSavedAndTheCameraRebootsOnTheNewPort()
+        public void ControlPortsAndONVIFAreSavedAndTheCameraReboots()
         {
             var controller = Connect(out var camera);
             int viscaTCPPort = HttpStandIn.FreePort();
@@ -33,7 +32,6 @@ namespace quavoza.top0CameraTool.Tests
             int reboots = Camera.RebootCount;
             Assert.True(controller.Reboot());
             Assert.Equal(reboots + 1, Camera.RebootCount);
-            Assert.True(Connect(out _).PanAndTiltControl(CameraController.PanAndTiltControlType.Stop, 12, 10));
         }
 
         [Fact]

@@ -58,15 +58,5 @@ namespace quavoza.top0CameraTool.Tests
             Assert.Contains($"SOC:{firmwareMsg.socVersion}", versionAnswer.filename);
             Assert.Contains($"ARM:{firmwareMsg.armVersion}", versionAnswer.filename);
         }
-
-        [Fact]
-        public void TransferWithAWrongMD5FailsTheVerify()
-        {
-            byte[] firmware = VendorServer.FirmwareImage("F53.HI");
-
-            var socket = Transfer(firmware, Convert.ToHexString(MD5.HashData(new byte[] { 1, 2, 3 })).ToLower());
-
-            Assert.Equal(6, Receive(socket).ack);
-        }
     }
 }

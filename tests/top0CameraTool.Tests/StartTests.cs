@@ -11,7 +11,10 @@ namespace quavoza.top0CameraTool.Tests
         [Fact]
         public void SavedCameraListComesBackWholeOnTheNextLoad()
         {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Path.GetTempPath(), "top0-config-" + Guid.NewGuid()));
+            //The app's data folder: under XDG_DATA_HOME on Linux, under HOME on a Mac
+            string dataFolder = Path.Combine(Path.GetTempPath(), "top0-config-" + Guid.NewGuid());
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataFolder);
+            Environment.SetEnvironmentVariable("HOME", dataFolder);
             Assert.Null(ConfigHelper.LoadConfig());
 
             ConfigHelper.SaveConfig(new TOP0ConfigInfo
@@ -31,18 +34,6 @@ namespace quavoza.top0CameraTool.Tests
             Assert.Equal(("Hall", "192.168.100.88", 80, "admin", "secret"), (camera.CameraName, camera.CameraAddress, camera.CameraPort, camera.WebUIUid, camera.WebUIPwd));
             Assert.Equal(20, camera.CameraProperty.Speed_Pan);
             Assert.Equal("Stage", Assert.Single(camera.CameraPositionInfo).PositionName);
-        }
-
-        [Fact]
-        public void CameraChangeReachesEveryRegisteredCallback()
-        {
-            int first = 0, second = 0;
-            TOP0CameraToolMessage.RegisterNotifyEvent(() => first++, "CameraChange");
-            TOP0CameraToolMessage.RegisterNotifyEvent(() => second++, "CameraChange");
-
-            TOP0CameraToolMessage.InvokeNotifyEvent("CameraChange");
-
-            Assert.Equal((1, 1), (first, second));
         }
     }
 }

@@ -86,26 +86,7 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
                 return false;
             }
             var netInfo = GetCameraNetMsg(camera);
-            if (netInfo == null)
-            {
-                return false;
-            }
-            try
-            {
-                var client = new TcpClient();
-                if (!client.ConnectAsync(camera.CameraAddress, netInfo.ptzport).Wait(3000))
-                {
-                    client.Dispose();
-                    return false;
-                }
-                client.ReceiveTimeout = 1000;
-                client.SendTimeout = 1000;
-                lock (viscaLock)
-                {
-                    viscaClient = client;
-                }
-            }
-            catch (Exception)
+            if (netInfo == null || !OpenVisca(camera, netInfo))
             {
                 return false;
             }
@@ -212,56 +193,103 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
         {
             lock (viscaLock)
             {
-                try
+                bool? result = SendViscaOnce(command);
+                //A reboot or a new VISCA port closes the link: open it again at the camera's ptzport and send once more
+                if (result == null && currentCamera != null)
                 {
-                    if (viscaClient == null || !viscaClient.Connected)
+                    var netInfo = GetCameraNetMsg(currentCamera);
+                    if (netInfo != null && OpenVisca(currentCamera, netInfo))
+                    {
+                        result = SendViscaOnce(command);
+                    }
+                }
+                return result == true;
+            }
+        }
+
+        /// <summary>
+        /// The camera's answer to one send, under viscaLock: null where the link is closed or gives no reply
+        /// </summary>
+        bool? SendViscaOnce(byte[] command)
+        {
+            try
+            {
+                if (viscaClient == null || !viscaClient.Connected)
+                {
+                    return null;
+                }
+                var stream = viscaClient.GetStream();
+                //Drop the replies that came late for an earlier command
+                while (viscaClient.Available > 0)
+                {
+                    stream.ReadByte();
+                }
+                stream.Write(command, 0, command.Length);
+
+                bool isAcknowledged = false;
+                while (true)
+                {
+                    List<byte> reply = new List<byte>();
+                    int value;
+                    try
+                    {
+                        while ((value = stream.ReadByte()) >= 0 && value != 0xFF)
+                        {
+                            reply.Add((byte)value);
+                        }
+                    }
+                    catch (IOException)
+                    {
+                        value = -1;
+                    }
+                    if (value < 0)
+                    {
+                        return isAcknowledged ? true : null;
+                    }
+                    if (reply.Count < 2)
                     {
                         return false;
                     }
-                    var stream = viscaClient.GetStream();
-                    //Drop the replies that came late for an earlier command
-                    while (viscaClient.Available > 0)
+                    switch (reply[1] & 0xF0)
                     {
-                        stream.ReadByte();
-                    }
-                    stream.Write(command, 0, command.Length);
-
-                    bool isAcknowledged = false;
-                    while (true)
-                    {
-                        List<byte> reply = new List<byte>();
-                        int value;
-                        try
-                        {
-                            while ((value = stream.ReadByte()) >= 0 && value != 0xFF)
-                            {
-                                reply.Add((byte)value);
-                            }
-                        }
-                        catch (IOException)
-                        {
-                            return isAcknowledged;
-                        }
-                        if (value < 0 || reply.Count < 2)
-                        {
+                        case 0x40:
+                            isAcknowledged = true;
+                            break;
+                        case 0x50:
+                            return true;
+                        default:
                             return false;
-                        }
-                        switch (reply[1] & 0xF0)
-                        {
-                            case 0x40:
-                                isAcknowledged = true;
-                                break;
-                            case 0x50:
-                                return true;
-                            default:
-                                return false;
-                        }
                     }
                 }
-                catch (Exception)
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        bool OpenVisca(CameraInfo camera, CameraNetInfo netInfo)
+        {
+            try
+            {
+                var client = new TcpClient();
+                if (!client.ConnectAsync(camera.CameraAddress, netInfo.ptzport).Wait(3000))
                 {
+                    client.Dispose();
                     return false;
                 }
+                client.ReceiveTimeout = 1000;
+                client.SendTimeout = 1000;
+                lock (viscaLock)
+                {
+                    viscaClient?.Dispose();
+                    viscaClient = client;
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 
