@@ -137,7 +137,7 @@ namespace quavoza.top0CameraTool.Stubs
                             int split = pair.IndexOf('=');
                             if (split > 0)
                             {
-                                NetworkConf[pair[..split]] = pair[(split + 1)..];
+                                NetworkConf[pair[..split]] = WebUtility.UrlDecode(pair[(split + 1)..]);
                             }
                         }
                         HttpStandIn.Reply(context, 200, "{\"result\":\"success\"}");

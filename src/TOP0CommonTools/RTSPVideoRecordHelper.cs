@@ -33,6 +33,10 @@ namespace quavoza.top0CameraTool.TOP0CommonTools
         /// </summary>
         public bool StartRecord(string rtspAddress, string filePath)
         {
+            //A new recording: nothing of the last one is kept
+            isStop = false;
+            session = authenticate = userName = password = null;
+            Interlocked.Exchange(ref recordedSize, 0);
             try
             {
                 var uri = new Uri(rtspAddress);

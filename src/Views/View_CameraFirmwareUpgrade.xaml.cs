@@ -101,7 +101,7 @@ namespace quavoza.top0CameraTool.Views
                     return;
                 }
                 byte[] databuf = new byte[4096];
-                TcpClient yunxiaTcpClient = new TcpClient();
+                using TcpClient yunxiaTcpClient = new TcpClient();
                 yunxiaTcpClient.Connect(new IPEndPoint(IPAddress.Parse(App.currentSelectCamera.CameraAddress), 5555));//指定服务器的IP及端口
                 yunxiaTcpClient.ReceiveTimeout = 3000;
                 yunxiaTcpClient.SendTimeout = 3000;
@@ -219,7 +219,7 @@ namespace quavoza.top0CameraTool.Views
             });
             byte[] databuf = new byte[4096];
             byte[] rebuf = new byte[4096];
-            TcpClient yunxiaTcpClient = new TcpClient();
+            using TcpClient yunxiaTcpClient = new TcpClient();
             yunxiaTcpClient.ReceiveTimeout = 5000;
             yunxiaTcpClient.SendTimeout = 5000;
             CameraUpgradePackage res;
@@ -253,6 +253,11 @@ namespace quavoza.top0CameraTool.Views
                         UpgradeFailure("Firmware not compatible. Please check the firmware file.");
                         return;
                     }
+                }
+                else
+                {
+                    UpgradeFailure("Upgrade failed, please try again.");
+                    return;
                 }
             }
             else
@@ -434,7 +439,9 @@ namespace quavoza.top0CameraTool.Views
                     return;
             }
             //查询升级状态
-            while (true)
+            //Ends when the camera has not answered for ten minutes
+            DateTime lastAnswerTime = DateTime.Now;
+            while (DateTime.Now - lastAnswerTime < TimeSpan.FromMinutes(10))
             {
                 try
                 {
@@ -446,6 +453,7 @@ namespace quavoza.top0CameraTool.Views
                     relen = yunxiaTcpClient.Client.Receive(rebuf);
                     if (relen > 0)
                     {
+                        lastAnswerTime = DateTime.Now;
                         var result = ByteHelper.BytesToStuct(rebuf, typeof(CameraUpgradePackage));
                         if (result == null)
                         {
@@ -471,6 +479,8 @@ namespace quavoza.top0CameraTool.Views
                                     "Next, camera may reboot several times, please do not disconnect the camera power, and please wait patiently.",
                                     "quavoza Camera Tool", "OK", "ShowAlert");
 
+                                //The firmware file is written over below: close it first
+                                firmwareStream.Dispose();
                                 string filePath = Path.Combine(FileSystem.Current.AppDataDirectory, "TOP0Data.quavoza");
                                 if (File.Exists(filePath) == false)
                                 {
@@ -505,6 +515,7 @@ namespace quavoza.top0CameraTool.Views
                 }
 
             }
+            UpgradeFailure("The camera stopped answering during the upgrade. Please wait for the camera to reboot, then check its version.");
         }
 
 
@@ -664,7 +675,7 @@ namespace quavoza.top0CameraTool.Views
                                     return;
                                 }
                                 var hwr = (HttpWebRequest)WebRequest.Create(url);
-                                hwr.AddRange(0, 10000000);
+                                hwr.AddRange(0);
                                 AppendLod("Start downloading the firmware file...");
                                 this.Dispatcher.Dispatch(() =>
                                 {

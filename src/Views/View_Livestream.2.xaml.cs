@@ -42,7 +42,7 @@ public partial class View_Livestream : ContentView
             return;
         }
 
-        string myparameters = $"srt_en={srt_en}&srt_port={srt_port_int}&srt_passsid={srt_passsid}&srt_passstr={srt_passstr}";
+        string myparameters = $"srt_en={srt_en}&srt_port={srt_port_int}&srt_passsid={srt_passsid}&srt_passstr={Uri.EscapeDataString(srt_passstr)}";
 
         string responseResult = Http4AuthHelper.TOPPost($"http://{App.currentSelectCamera.CameraAddress}:{App.currentSelectCamera.CameraPort}/cgi-bin/param.cgi?post_network_other_conf", myparameters, System.Text.Encoding.UTF8, App.currentSelectCamera.WebUIUid, App.currentSelectCamera.WebUIPwd, null);
 
@@ -54,7 +54,7 @@ public partial class View_Livestream : ContentView
             Camera.CameraNetInfo curCameraNetInfo = App.cameraController.GetCurrentCameraNetMsg(App.currentSelectCamera.CameraAddress , App.currentSelectCamera.CameraPort);
 
             //post successful 
-            if(curCameraNetInfo.srt_en == srt_en 
+            if(curCameraNetInfo != null && curCameraNetInfo.srt_en == srt_en 
                 && curCameraNetInfo.srt_port == srt_port_int 
                 && curCameraNetInfo.srt_passsid == srt_passsid 
                 && string.Compare(curCameraNetInfo.srt_passstr, srt_passstr) == 0 )

@@ -326,14 +326,14 @@ public partial class View_Livestream : ContentView
             return;
         }
 
-        string parm = $"rtmp1_en={rTMP1_En}&rtmp1_mrl={rTMP1_mrl}&rtmp1_video_en={firstStreamVideo_En}&rtmp1_audio_en={firstStreamAudio_En}&rtmp2_en={rTMP2_En}&rtmp2_mrl={rTMP2_mrl}&rtmp2_video_en={secondStreamVideo_En}&rtmp2_audio_en={secondStreamAudio_En}";
+        string parm = $"rtmp1_en={rTMP1_En}&rtmp1_mrl={Uri.EscapeDataString(rTMP1_mrl)}&rtmp1_video_en={firstStreamVideo_En}&rtmp1_audio_en={firstStreamAudio_En}&rtmp2_en={rTMP2_En}&rtmp2_mrl={Uri.EscapeDataString(rTMP2_mrl)}&rtmp2_video_en={secondStreamVideo_En}&rtmp2_audio_en={secondStreamAudio_En}";
         string result = Http4AuthHelper.TOPPost($"http://{App.currentSelectCamera.CameraAddress}:{App.currentSelectCamera.CameraPort}/cgi-bin/param.cgi?post_network_other_conf", parm, Encoding.UTF8, App.currentSelectCamera.WebUIUid, App.currentSelectCamera.WebUIPwd);
 
         if (result.ToLower().Contains("refresh") || (result.ToLower().Contains("result") && result.ToLower().Contains("success")))
         {
             CameraNetInfo tempCameraNetInfo = App.cameraController.GetCurrentCameraNetMsg(App.currentSelectCamera.CameraAddress, App.currentSelectCamera.CameraPort);
 
-            if (tempCameraNetInfo.rtmp1_en == rTMP1_En && string.Compare(tempCameraNetInfo.rtmp1_mrl, rTMP1_mrl, true) == 0 && tempCameraNetInfo.rtmp1_video_en == firstStreamVideo_En && tempCameraNetInfo.rtmp1_audio_en == firstStreamAudio_En && tempCameraNetInfo.rtmp2_en == rTMP2_En && string.Compare(tempCameraNetInfo.rtmp2_mrl, rTMP2_mrl, true) == 0 && tempCameraNetInfo.rtmp2_video_en == secondStreamVideo_En && tempCameraNetInfo.rtmp2_audio_en == secondStreamAudio_En)
+            if (tempCameraNetInfo != null && tempCameraNetInfo.rtmp1_en == rTMP1_En && string.Compare(tempCameraNetInfo.rtmp1_mrl, rTMP1_mrl, true) == 0 && tempCameraNetInfo.rtmp1_video_en == firstStreamVideo_En && tempCameraNetInfo.rtmp1_audio_en == firstStreamAudio_En && tempCameraNetInfo.rtmp2_en == rTMP2_En && string.Compare(tempCameraNetInfo.rtmp2_mrl, rTMP2_mrl, true) == 0 && tempCameraNetInfo.rtmp2_video_en == secondStreamVideo_En && tempCameraNetInfo.rtmp2_audio_en == secondStreamAudio_En)
             {
                 App.currentSelectCamera.CameraNetInfo = tempCameraNetInfo;
                 App.cameraController.Reboot();
@@ -387,7 +387,7 @@ public partial class View_Livestream : ContentView
         {
             CameraNetInfo tempCameraNetInfo = App.cameraController.GetCurrentCameraNetMsg(App.currentSelectCamera.CameraAddress, App.currentSelectCamera.CameraPort);
 
-            if (tempCameraNetInfo.rtspport == rtspPort && tempCameraNetInfo.rtsp_auth_en == rtspAuth)
+            if (tempCameraNetInfo != null && tempCameraNetInfo.rtspport == rtspPort && tempCameraNetInfo.rtsp_auth_en == rtspAuth)
             {
                 App.currentSelectCamera.CameraNetInfo = tempCameraNetInfo;
                 App.cameraController.Reboot();

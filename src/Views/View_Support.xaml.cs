@@ -230,7 +230,10 @@ public partial class View_Support : ContentView
             TOP0CameraToolMessage.ShowAlert("Please enter a keyword to search", "quavoza Camera Tool", "OK", "ShowAlert");
             return;
 		}
-		ShowSearchList(key);
+		ThreadPool.QueueUserWorkItem((a) =>
+		{
+			ShowSearchList(key);
+		}, "");
 	}
 
 	private void ShowSearchList(string key)
@@ -257,13 +260,19 @@ public partial class View_Support : ContentView
 			article.articletitle = title;
 			showArticleInfoList.Add(article);
         }
-		listView_KnowledgeBaseList.ItemsSource = showArticleInfoList;
+		Dispatcher.Dispatch(() =>
+		{
+			listView_KnowledgeBaseList.ItemsSource = showArticleInfoList;
+		});
 
     }
 
     private void btn_Refresh_Clicked(object sender, EventArgs e)
     {
-		ShowTypes();
+		ThreadPool.QueueUserWorkItem((a) =>
+		{
+			ShowTypes();
+		}, "");
     }
 
 	private void btn_GoToQUAVOZA_Clicked(object sender, EventArgs e)

@@ -13,14 +13,13 @@ namespace quavoza.top0CameraTool.Tests
     {
         static readonly byte[] startCode = { 0, 0, 0, 1 };
 
-        static string RecordFirstStream(string webPassword)
+        static string RecordFirstStream(string webPassword, RTSPVideoRecordHelper recorder)
         {
             var controller = Connect(out var camera);
             Http4AuthHelper.TOPPost($"http://127.0.0.1:{Camera.HttpPort}/cgi-bin/param.cgi?post_network_other_conf", "rtsp_auth_en=1", Encoding.UTF8, "admin", "admin");
             var netInfo = controller.GetCurrentCameraNetMsg(camera.CameraAddress, camera.CameraPort);
             string filePath = Path.Combine(Path.GetTempPath(), $"top0-record-{Guid.NewGuid()}.h264");
 
-            var recorder = new RTSPVideoRecordHelper();
             if (recorder.StartRecord($"rtsp://{camera.WebUIUid}:{webPassword}@{camera.CameraAddress}:{netInfo.rtspport}/1", filePath))
             {
                 Thread.Sleep(300);
@@ -31,21 +30,24 @@ namespace quavoza.top0CameraTool.Tests
         }
 
         [Fact]
-        public void RecordingWritesTheParameterSetsThenTheNalUnitsSent()
+        public void EachRecordingWritesTheParameterSetsThenTheNalUnitsSent()
         {
-            byte[] video = File.ReadAllBytes(RecordFirstStream("admin"));
-
-            byte[] head = startCode.Concat(CameraStandIn.StreamSPS).Concat(startCode).Concat(CameraStandIn.StreamPPS).ToArray();
-            Assert.Equal(head, video[..head.Length]);
-            var slices = CameraStandIn.StreamSlices(1);
-            byte[] sent = slices.SelectMany(slice => startCode.Concat(slice)).ToArray();
-            Assert.Equal(sent, video[head.Length..(head.Length + sent.Length)]);
+            var recorder = new RTSPVideoRecordHelper();
+            foreach (string filePath in new[] { RecordFirstStream("admin", recorder), RecordFirstStream("admin", recorder) })
+            {
+                byte[] video = File.ReadAllBytes(filePath);
+                byte[] head = startCode.Concat(CameraStandIn.StreamSPS).Concat(startCode).Concat(CameraStandIn.StreamPPS).ToArray();
+                Assert.Equal(head, video[..head.Length]);
+                var slices = CameraStandIn.StreamSlices(1);
+                byte[] sent = slices.SelectMany(slice => startCode.Concat(slice)).ToArray();
+                Assert.Equal(sent, video[head.Length..(head.Length + sent.Length)]);
+            }
         }
 
         [Fact]
         public void AWrongRTSPPasswordGivesNoFile()
         {
-            Assert.False(File.Exists(RecordFirstStream("wrong")));
+            Assert.False(File.Exists(RecordFirstStream("wrong", new RTSPVideoRecordHelper())));
         }
     }
 }

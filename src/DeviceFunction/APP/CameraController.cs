@@ -270,9 +270,9 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
 
         bool OpenVisca(CameraInfo camera, CameraNetInfo netInfo)
         {
+            var client = new TcpClient();
             try
             {
-                var client = new TcpClient();
                 if (!client.ConnectAsync(camera.CameraAddress, netInfo.ptzport).Wait(3000))
                 {
                     client.Dispose();
@@ -289,6 +289,7 @@ namespace quavoza.top0CameraTool.DeviceFunction.APP
             }
             catch (Exception)
             {
+                client.Dispose();
                 return false;
             }
         }
