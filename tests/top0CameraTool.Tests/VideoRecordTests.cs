@@ -32,14 +32,13 @@ namespace quavoza.top0CameraTool.Tests
         [Fact]
         public void EachRecordingWritesTheParameterSetsThenTheNalUnitsSent()
         {
+            byte[] head = startCode.Concat(CameraStandIn.StreamSPS).Concat(startCode).Concat(CameraStandIn.StreamPPS).ToArray();
+            byte[] sent = CameraStandIn.StreamSlices(1).SelectMany(slice => startCode.Concat(slice)).ToArray();
             var recorder = new RTSPVideoRecordHelper();
             foreach (string filePath in new[] { RecordFirstStream("admin", recorder), RecordFirstStream("admin", recorder) })
             {
                 byte[] video = File.ReadAllBytes(filePath);
-                byte[] head = startCode.Concat(CameraStandIn.StreamSPS).Concat(startCode).Concat(CameraStandIn.StreamPPS).ToArray();
                 Assert.Equal(head, video[..head.Length]);
-                var slices = CameraStandIn.StreamSlices(1);
-                byte[] sent = slices.SelectMany(slice => startCode.Concat(slice)).ToArray();
                 Assert.Equal(sent, video[head.Length..(head.Length + sent.Length)]);
             }
         }
