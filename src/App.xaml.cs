@@ -24,7 +24,7 @@ namespace quavoza.top0CameraTool
         public static bool isConnect = false;
 
         //当前显示页面
-        public static ShowPageEnum currentShowEnmu = ShowPageEnum.None;
+        public static ShowPageEnum currentShowEnum = ShowPageEnum.None;
         public App()
         {
             InitializeComponent();

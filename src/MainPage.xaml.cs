@@ -140,7 +140,7 @@ namespace quavoza.top0CameraTool
                             pageEnum = App.ShowPageEnum.PTZ; break;
                     }
 
-                    App.currentShowEnmu = pageEnum;
+                    App.currentShowEnum = pageEnum;
 
                     if (pageViewsDict.ContainsKey(pageEnum))
                     {

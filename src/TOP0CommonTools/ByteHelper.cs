@@ -27,7 +27,7 @@ namespace quavoza.top0CameraTool.TOP0CommonTools
         /// <summary>
         /// null where the bytes are fewer than the struct's size
         /// </summary>
-        public static object BytesToStuct(byte[] bytes, Type type)
+        public static object BytesToStruct(byte[] bytes, Type type)
         {
             int size = Marshal.SizeOf(type);
             if (bytes == null || size > bytes.Length)

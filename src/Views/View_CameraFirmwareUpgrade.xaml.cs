@@ -57,7 +57,7 @@ namespace quavoza.top0CameraTool.Views
                 InitUIToDefault();
             }
             //切页检测
-            if (App.currentShowEnmu != App.ShowPageEnum.Upgrade)
+            if (App.currentShowEnum != App.ShowPageEnum.Upgrade)
             {
                 return;
             }
@@ -116,7 +116,7 @@ namespace quavoza.top0CameraTool.Views
                 if (yunxiaTcpClient.Client.Receive(databuf) > 0)
                 {
 
-                    var result = ByteHelper.BytesToStuct(databuf, typeof(CameraUpgradePackage));
+                    var result = ByteHelper.BytesToStruct(databuf, typeof(CameraUpgradePackage));
                     if (result != null)
                     {
                         var res = (CameraUpgradePackage)result;
@@ -142,7 +142,7 @@ namespace quavoza.top0CameraTool.Views
                             txt_CameraSOCVersion.Text = App.currentSelectCamera.CameraVersionInfo.CameraSOCVersion;
                             txt_CameraARMVersion.Text = App.currentSelectCamera.CameraVersionInfo.CameraARMVersion;
                             btn_GetOnlineFirmware.IsEnabled = true;
-                            AppendLod("Camera version information loaded successfully.");
+                            AppendLog("Camera version information loaded successfully.");
                         }
                     }
                 }
@@ -152,7 +152,7 @@ namespace quavoza.top0CameraTool.Views
                 btn_GetOnlineFirmware.IsEnabled = false;
                 btn_Upgrade.IsEnabled = false;
                 btn_Upgrade.BackgroundColor = Colors.Gray;
-                AppendLod("Failed to get the camera version information, please check the network and try again..");
+                AppendLog("Failed to get the camera version information, please check the network and try again..");
                 TOP0CameraToolMessage.ShowAlert("Failed to get the camera version information, please check the network and try again..\r\n\r\nIf you have just completed the upgrade, please be patient for several reboots of the camera", "Failed to get the camera version information!", "OK", "ShowAlert");
             }
             finally
@@ -196,7 +196,7 @@ namespace quavoza.top0CameraTool.Views
         /// <param name="reason"></param>
         void UpgradeFailure(string reason)
         {
-            AppendLod(reason);
+            AppendLog(reason);
             this.Dispatcher.Dispatch(() =>
             {
                 this.btn_GetCameraVersion.IsEnabled = true;
@@ -244,7 +244,7 @@ namespace quavoza.top0CameraTool.Views
             //查询返回数据
             if (relen > 0)
             {
-                var result = ByteHelper.BytesToStuct(rebuf, typeof(CameraUpgradePackage));
+                var result = ByteHelper.BytesToStruct(rebuf, typeof(CameraUpgradePackage));
                 if (result != null)
                 {
                     res = (CameraUpgradePackage)result;
@@ -265,8 +265,8 @@ namespace quavoza.top0CameraTool.Views
                 UpgradeFailure("Upgrade failed, please try again.");
                 return;
             }
-            AppendLod("Compatibility check passed...");
-            AppendLod("Start upgrade request...");
+            AppendLog("Compatibility check passed...");
+            AppendLog("Start upgrade request...");
             this.Dispatcher.Dispatch(() =>
             {
                 progressBar_Upgrade.Progress = 0.3;
@@ -298,7 +298,7 @@ namespace quavoza.top0CameraTool.Views
             //检测是否准备好升级包包
             if (relen > 0)
             {
-                var result = ByteHelper.BytesToStuct(rebuf, typeof(CameraUpgradePackage));
+                var result = ByteHelper.BytesToStruct(rebuf, typeof(CameraUpgradePackage));
                 if (result == null)
                 {
                     UpgradeFailure("Upgrade failed, please try again.");
@@ -314,7 +314,7 @@ namespace quavoza.top0CameraTool.Views
             switch (res.ack)
             {
                 case 0:
-                    AppendLod("Starts firmware transfer...");
+                    AppendLog("Starts firmware transfer...");
                     this.Dispatcher.Dispatch(() =>
                     {
                         progressBar_Upgrade.Progress = 0.4;
@@ -354,7 +354,7 @@ namespace quavoza.top0CameraTool.Views
             {
                 if (relen > 0)
                 {
-                    var result = ByteHelper.BytesToStuct(rebuf, typeof(CameraUpgradePackage));
+                    var result = ByteHelper.BytesToStruct(rebuf, typeof(CameraUpgradePackage));
                     if (result == null)
                     {
                         UpgradeFailure("Upgrade failed, please try again.");
@@ -377,8 +377,8 @@ namespace quavoza.top0CameraTool.Views
 
             if (res.ack == 3)
             {
-                AppendLod("Firmware transfer complete...");
-                AppendLod("Start firmware transfer verify...");
+                AppendLog("Firmware transfer complete...");
+                AppendLog("Start firmware transfer verify...");
             }
             else
             {
@@ -401,7 +401,7 @@ namespace quavoza.top0CameraTool.Views
             {
                 if (relen > 0)
                 {
-                    var result = ByteHelper.BytesToStuct(rebuf, typeof(CameraUpgradePackage));
+                    var result = ByteHelper.BytesToStruct(rebuf, typeof(CameraUpgradePackage));
                     if (result == null)
                     {
                         UpgradeFailure("Upgrade failed, please try again.");
@@ -424,8 +424,8 @@ namespace quavoza.top0CameraTool.Views
             switch (res.ack)
             {
                 case 5:
-                    AppendLod("Passed firmware transfer verify...");
-                    AppendLod("Camera upgrading. . .");
+                    AppendLog("Passed firmware transfer verify...");
+                    AppendLog("Camera upgrading. . .");
                     Dispatcher.Dispatch(() =>
                     {
                         progressBar_Upgrade.Progress = 0.75;
@@ -454,7 +454,7 @@ namespace quavoza.top0CameraTool.Views
                     if (relen > 0)
                     {
                         lastAnswerTime = DateTime.Now;
-                        var result = ByteHelper.BytesToStuct(rebuf, typeof(CameraUpgradePackage));
+                        var result = ByteHelper.BytesToStruct(rebuf, typeof(CameraUpgradePackage));
                         if (result == null)
                         {
                             continue;
@@ -465,7 +465,7 @@ namespace quavoza.top0CameraTool.Views
                             case 0:
                                 continue;
                             case 7://升级成功
-                                AppendLod("Firmware upgrade successful! ! !" + "\r\n\r\n" +
+                                AppendLog("Firmware upgrade successful! ! !" + "\r\n\r\n" +
                                     "Next, camera may reboot several times, please do not disconnect the camera power, and please wait patiently.");
                                 Dispatcher.Dispatch(() =>
                                 {
@@ -486,11 +486,11 @@ namespace quavoza.top0CameraTool.Views
                                 {
                                     File.Create(filePath).Dispose();
                                 }
-                                using (StreamWriter writter = new StreamWriter(filePath))
+                                using (StreamWriter writer = new StreamWriter(filePath))
                                 {
                                     string data = "quavoza.example";
-                                    writter.Write(data);
-                                    writter.Flush();
+                                    writer.Write(data);
+                                    writer.Flush();
                                 }
                                 return;
                             case 5://升级中
@@ -519,7 +519,7 @@ namespace quavoza.top0CameraTool.Views
         }
 
 
-        void AppendLod(string log)
+        void AppendLog(string log)
         {
             this.Dispatcher.Dispatch(() =>
             {
@@ -552,7 +552,7 @@ namespace quavoza.top0CameraTool.Views
                 btn_Upgrade.BackgroundColor = Colors.Gray;
                 if (App.currentSelectCamera == null || string.IsNullOrEmpty(App.currentSelectCamera.CameraVersionInfo.CameraModel) || string.IsNullOrEmpty(txt_CameraIP.Text))
                 {
-                    AppendLod("Please connect the camera before proceeding.");
+                    AppendLog("Please connect the camera before proceeding.");
                     TOP0CameraToolMessage.ShowAlert("Please connect the camera before proceeding.", "quavoza Camera Tool", "OK", "ShowAlert");
                     return;
                 }
@@ -560,7 +560,7 @@ namespace quavoza.top0CameraTool.Views
                     App.currentSelectCamera.CameraVersionInfo.CameraSOCVersion, App.currentSelectCamera.CameraVersionInfo.CameraARMVersion);
                 if (string.IsNullOrEmpty(firmwareMsgInfo))
                 {
-                    AppendLod("Unable to find the firmware online, please try again.");
+                    AppendLog("Unable to find the firmware online, please try again.");
                     TOP0CameraToolMessage.ShowAlert("Unable to find the firmware online, please try again.", "quavoza Camera Tool", "OK", "ShowAlert");
                     return;
                 }
@@ -570,7 +570,7 @@ namespace quavoza.top0CameraTool.Views
                     txt_CameraUpgradeState.Text = "No new firmware(online) found: \r\nSOC version:" + App.currentSelectCamera.CameraVersionInfo.CameraSOCVersion + " , " +
                     "ARM version:" + App.currentSelectCamera.CameraVersionInfo.CameraARMVersion;
 
-                    AppendLod("No new firmware(online) found: \r\nSOC version:" + App.currentSelectCamera.CameraVersionInfo.CameraSOCVersion + " , " +
+                    AppendLog("No new firmware(online) found: \r\nSOC version:" + App.currentSelectCamera.CameraVersionInfo.CameraSOCVersion + " , " +
                         "ARM version:" + App.currentSelectCamera.CameraVersionInfo.CameraARMVersion);
                     btn_Upgrade.IsEnabled = false;
                     btn_Upgrade.BackgroundColor = Colors.Gray;
@@ -578,7 +578,7 @@ namespace quavoza.top0CameraTool.Views
                 }
                 if (string.Compare(firmwareMsg.model, App.currentSelectCamera.CameraVersionInfo.CameraModel.Trim(), true) != 0)
                 {
-                    AppendLod("Unable to find the firmware online.");
+                    AppendLog("Unable to find the firmware online.");
                     TOP0CameraToolMessage.ShowAlert("Unable to find the firmware online.", "quavoza Camera Tool", "OK", "ShowAlert");
                     return;
                 }
@@ -596,7 +596,7 @@ namespace quavoza.top0CameraTool.Views
                     {
                         isSameVersion = true;
                     }
-                    AppendLod("Have Firmware(online): \r\nSOC version:" + firmwareMsg.socVersion + " , " +
+                    AppendLog("Have Firmware(online): \r\nSOC version:" + firmwareMsg.socVersion + " , " +
                         "ARM version:" + firmwareMsg.armVersion);
                 }
                 else//固件没有新版本
@@ -605,13 +605,13 @@ namespace quavoza.top0CameraTool.Views
                     "ARM version:" + App.currentSelectCamera.CameraVersionInfo.CameraARMVersion;
                     btn_Upgrade.IsEnabled = false;
                     btn_Upgrade.BackgroundColor = Colors.Gray;
-                    AppendLod("No new firmware(online): \r\nSOC version:" + App.currentSelectCamera.CameraVersionInfo.CameraSOCVersion + " , " +
+                    AppendLog("No new firmware(online): \r\nSOC version:" + App.currentSelectCamera.CameraVersionInfo.CameraSOCVersion + " , " +
                         "ARM version:" + App.currentSelectCamera.CameraVersionInfo.CameraARMVersion);
                 }
             }
             catch (Exception)
             {
-                AppendLod("Unable to find the firmware online, please try again.");
+                AppendLog("Unable to find the firmware online, please try again.");
                 TOP0CameraToolMessage.ShowAlert("Unable to find the firmware online, please try again.", "quavoza Camera Tool", "OK", "ShowAlert");
             }
         }
@@ -623,7 +623,7 @@ namespace quavoza.top0CameraTool.Views
                 progressBar_Upgrade.Progress = 0;
                 if (string.IsNullOrEmpty(fileMD5))
                 {
-                    AppendLod("Please load the firmware before upgrading.");
+                    AppendLog("Please load the firmware before upgrading.");
                     TOP0CameraToolMessage.ShowAlert("Please load the firmware before upgrading.", "quavoza Camera Tool", "OK", "ShowAlert");
                     return;
                 }
@@ -666,7 +666,7 @@ namespace quavoza.top0CameraTool.Views
                                 App.currentSelectCamera.CameraVersionInfo.CameraARMVersion);
                                 if (url == null)
                                 {
-                                    AppendLod("Firmware download failed. Please try again!");
+                                    AppendLog("Firmware download failed. Please try again!");
                                     this.Dispatcher.Dispatch(() =>
                                     {
                                         progressBar_Upgrade.Progress = 0;
@@ -676,7 +676,7 @@ namespace quavoza.top0CameraTool.Views
                                 }
                                 var hwr = (HttpWebRequest)WebRequest.Create(url);
                                 hwr.AddRange(0);
-                                AppendLod("Start downloading the firmware file...");
+                                AppendLog("Start downloading the firmware file...");
                                 this.Dispatcher.Dispatch(() =>
                                 {
                                     progressBar_Upgrade.Progress = 0.1;
@@ -699,7 +699,7 @@ namespace quavoza.top0CameraTool.Views
                                                 }
                                             }
                                         }
-                                        AppendLod("Firmware file download complete.");
+                                        AppendLog("Firmware file download complete.");
                                         this.Dispatcher.Dispatch(() =>
                                         {
                                             progressBar_Upgrade.Progress = 0.2;
@@ -707,7 +707,7 @@ namespace quavoza.top0CameraTool.Views
                                         var md5 = GetMD5HashFromFile(firmwareFilePath);
                                         if (string.Compare(md5, fileMD5, true) != 0)
                                         {
-                                            AppendLod("Firmware verification failed.");
+                                            AppendLog("Firmware verification failed.");
                                             this.Dispatcher.Dispatch(() =>
                                             {
                                                 progressBar_Upgrade.Progress = 0;
@@ -727,7 +727,7 @@ namespace quavoza.top0CameraTool.Views
                                     }
                                     catch (Exception)
                                     {
-                                        AppendLod("An error occurred during the upgrade process, please try again.");
+                                        AppendLog("An error occurred during the upgrade process, please try again.");
                                         this.Dispatcher.Dispatch(() =>
                                         {
                                             progressBar_Upgrade.Progress = 0;
@@ -743,7 +743,7 @@ namespace quavoza.top0CameraTool.Views
                             }
                             catch (Exception)
                             {
-                                AppendLod("An error occurred during the upgrade process, please try again.");
+                                AppendLog("An error occurred during the upgrade process, please try again.");
                                 this.Dispatcher.Dispatch(() =>
                                 {
                                     progressBar_Upgrade.Progress = 0;
@@ -759,7 +759,7 @@ namespace quavoza.top0CameraTool.Views
             }
             catch (Exception)
             {
-                AppendLod("An error occurred during the upgrade process, please try again.");
+                AppendLog("An error occurred during the upgrade process, please try again.");
                 this.Dispatcher.Dispatch(() =>
                 {
                     progressBar_Upgrade.Progress = 0;

@@ -15,7 +15,7 @@ public partial class View_ControlProtocol : ContentView
 
 	void TOPInit()
 	{
-		if(App.currentShowEnmu!= App.ShowPageEnum.ControlProtocol)
+		if(App.currentShowEnum!= App.ShowPageEnum.ControlProtocol)
 		{
 			return;
 		}

@@ -18,7 +18,7 @@ public partial class View_ImageSetting : ContentView
 	void TOP0Init()
 	{
 		isInit = false;
-		if (App.currentShowEnmu != App.ShowPageEnum.Image)
+		if (App.currentShowEnum != App.ShowPageEnum.Image)
 		{
 			return;
 		}

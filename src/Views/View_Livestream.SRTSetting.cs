@@ -83,9 +83,9 @@ public partial class View_Livestream : ContentView
                     txt_SRTStreamURL.Text = "None";
                 }
 
-                int fisrtstream_bit_rat = 0;
+                int firststream_bit_rate = 0;
                 if(videoInfo != null && curCameraNetInfo.srt_en == 1 && curCameraNetInfo.srt_passsid != 0 
-                    && int.TryParse(videoInfo.FirstStream_BitRate , out fisrtstream_bit_rat) && fisrtstream_bit_rat > 8192 )
+                    && int.TryParse(videoInfo.FirstStream_BitRate , out firststream_bit_rate) && firststream_bit_rate > 8192 )
                 {
                     TOP0CameraToolMessage.ShowAlert("\r\n//When SRT is turned on with \"SRT Encryption\", the bit rate of the first network video stream must be less than or equal to 8192 kbps.\r\n\r\n" 
                         + "//When the camera reboot is complete. You can click the \"Go To Camera's Web Page\" button to change the settings of the network video stream, or turn off " 

@@ -27,7 +27,7 @@ public partial class View_Livestream : ContentView
 
     private void TOPInit()
     {
-        if (App.currentShowEnmu != App.ShowPageEnum.Livestream)
+        if (App.currentShowEnum != App.ShowPageEnum.Livestream)
         {
             return;
         }

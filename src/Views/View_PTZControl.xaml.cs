@@ -55,7 +55,7 @@ public partial class View_PTZControl : ContentView
 		{
 			InitUIToDefault();
 		}
-		if(App.currentShowEnmu != App.ShowPageEnum.PTZ){
+		if(App.currentShowEnum != App.ShowPageEnum.PTZ){
 			return;
 		}
 

@@ -98,7 +98,7 @@ public partial class View_Support : ContentView
 
         if (string.IsNullOrEmpty(responseStr) || !responseStr.Contains("typeid"))
 		{
-			if (App.currentShowEnmu == App.ShowPageEnum.Support)
+			if (App.currentShowEnum == App.ShowPageEnum.Support)
 			{
 				TOP0CameraToolMessage.ShowAlert("Failed to get knowledge base type, please try again.\r\nYou can also visit https://www.vendor.example for more content and support", "quavoza Camera Tool", "OK", "ShowAlert");
 			}
@@ -109,7 +109,7 @@ public partial class View_Support : ContentView
 		KnowledgeBaseTypeContentResponse responseObj = JsonConvert.DeserializeObject<KnowledgeBaseTypeContentResponse>(responseStr);
 		if (responseObj == null || responseObj.code != 1 || responseObj.data == null || responseObj.data.Count <= 0)
 		{
-            if (App.currentShowEnmu == App.ShowPageEnum.Support)
+            if (App.currentShowEnum == App.ShowPageEnum.Support)
             {
                 TOP0CameraToolMessage.ShowAlert("Failed to get knowledge base type, please try again.\r\nYou can also visit https://www.vendor.example for more content and support", "quavoza Camera Tool", "OK", "ShowAlert");
             }

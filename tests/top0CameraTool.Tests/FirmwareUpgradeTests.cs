@@ -18,7 +18,7 @@ namespace quavoza.top0CameraTool.Tests
         {
             byte[] buffer = new byte[4096];
             Assert.True(socket.Receive(buffer) > 0);
-            return (CameraUpgradePackage)ByteHelper.BytesToStuct(buffer, typeof(CameraUpgradePackage));
+            return (CameraUpgradePackage)ByteHelper.BytesToStruct(buffer, typeof(CameraUpgradePackage));
         }
 
         static CameraUpgradePackage Exchange(Socket socket, CameraUpgradePackage package)
