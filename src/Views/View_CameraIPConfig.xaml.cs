@@ -114,30 +114,30 @@ public partial class View_CameraIPConfig : ContentView
         ClearUI();
         if (e != null && e.SelectedItem != null)
         {
-            CameraNetConfigInfo a = e.SelectedItem as CameraNetConfigInfo;
-            if (a != null && !string.IsNullOrEmpty(a.DeviceId) && !string.IsNullOrEmpty(a.IPAddress))
+            CameraNetConfigInfo selectedCamera = e.SelectedItem as CameraNetConfigInfo;
+            if (selectedCamera != null && !string.IsNullOrEmpty(selectedCamera.DeviceId) && !string.IsNullOrEmpty(selectedCamera.IPAddress))
             {
-                rBTN_IPMode_StaticIP.IsChecked = !a.IsDHCP;
-                rBTN_IPMode_DHCP.IsChecked = a.IsDHCP;
-                txt_MAC.Text = a.MACAddress;
-                txt_IP.Text = a.IPAddress;
-                txt_NetMask.Text = a.NetMask;
-                txt_Gateway.Text = a.Gateway;
-                txt_DNS.Text = a.DNS;
+                rBTN_IPMode_StaticIP.IsChecked = !selectedCamera.IsDHCP;
+                rBTN_IPMode_DHCP.IsChecked = selectedCamera.IsDHCP;
+                txt_MAC.Text = selectedCamera.MACAddress;
+                txt_IP.Text = selectedCamera.IPAddress;
+                txt_NetMask.Text = selectedCamera.NetMask;
+                txt_Gateway.Text = selectedCamera.Gateway;
+                txt_DNS.Text = selectedCamera.DNS;
 
                 currentCameraNetInfo = new CameraNetConfigInfo() {
-                    CameraModel = a.CameraModel,
-                    ClientId = a.ClientId,
-                    DeviceId = a.DeviceId,
-                    DNS = a.DNS,
-                    Gateway = a.Gateway,
-                    IPAddress = a.IPAddress,
-                    IsDHCP = a.IsDHCP,
-                    MACAddress = a.MACAddress,
-                    NetMask = a.NetMask,
-                    NICIPAddress = a.NICIPAddress,
-                    Version = a.Version,
-                    IPRange = a.IPRange
+                    CameraModel = selectedCamera.CameraModel,
+                    ClientId = selectedCamera.ClientId,
+                    DeviceId = selectedCamera.DeviceId,
+                    DNS = selectedCamera.DNS,
+                    Gateway = selectedCamera.Gateway,
+                    IPAddress = selectedCamera.IPAddress,
+                    IsDHCP = selectedCamera.IsDHCP,
+                    MACAddress = selectedCamera.MACAddress,
+                    NetMask = selectedCamera.NetMask,
+                    NICIPAddress = selectedCamera.NICIPAddress,
+                    Version = selectedCamera.Version,
+                    IPRange = selectedCamera.IPRange
                 };
                 if (currentCameraNetInfo.IsDHCP)
                 {
