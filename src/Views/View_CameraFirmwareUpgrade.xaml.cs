@@ -23,7 +23,7 @@ namespace quavoza.top0CameraTool.Views
         public View_CameraFirmwareUpgrade()
         {
             InitializeComponent();
-            TOP0CameraToolMessage.RegisterNotifyEvent(new Action(Init), "CameraChange");
+            TOP0CameraToolMessage.RegisterNotifyEvent(Init, "CameraChange");
             Init();
         }
 
@@ -681,7 +681,7 @@ namespace quavoza.top0CameraTool.Views
                                 {
                                     progressBar_Upgrade.Progress = 0.1;
                                 });
-                                ThreadPool.QueueUserWorkItem(new WaitCallback((b) =>
+                                ThreadPool.QueueUserWorkItem((b) =>
                                 {
                                     try
                                     {
@@ -739,7 +739,7 @@ namespace quavoza.top0CameraTool.Views
                                         TOP0CameraToolMessage.ShowAlert("An error occurred during the upgrade process, please try again.",
                                             "quavoza Camera Tool", "OK", "ShowAlert");
                                     }
-                                }), "");
+                                }, "");
                             }
                             catch (Exception)
                             {

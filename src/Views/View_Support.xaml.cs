@@ -69,10 +69,10 @@ public partial class View_Support : ContentView
 
 	private void ShowTOPAdvertise()
     {
-        Dispatcher.Dispatch(new Action(() =>
+        Dispatcher.Dispatch(() =>
         {
             webView_KnowledgeBase.Source = new Uri(TOP0ServerHelper.top0ServerHost + "/topadvertise/index4pc.html");
-        }));
+        });
     }
 
     private void ShowTypes()
@@ -156,11 +156,9 @@ public partial class View_Support : ContentView
 
 	private void listView_KnowledgeBaseList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
 	{
-		string articleId = string.Empty;
         if (e.SelectedItem != null && e.SelectedItem is KnowledgeBaseArticleSimpleInfo)
 		{
 			KnowledgeBaseArticleSimpleInfo obj = e.SelectedItem as KnowledgeBaseArticleSimpleInfo;
-			articleId = obj.articleid;
             if (!string.IsNullOrEmpty(obj.articleid))
             {
                 ShowArticleHTMLContent(obj.articleid);
@@ -192,10 +190,10 @@ public partial class View_Support : ContentView
     {
 		ThreadPool.QueueUserWorkItem((a) =>
 		{
-			Dispatcher.Dispatch(new Action(() =>
+			Dispatcher.Dispatch(() =>
 			{
 				webView_KnowledgeBase.Source = tempHTMLWebViewSource_Loading;
-			}));
+			});
 			string responseStr = HttpHelper.Get(TOP0ServerHelper.top0ServerHost + "/api/Knowledge/GetArticleInfo?articleid=" + articleId, "");
             if (string.IsNullOrEmpty(responseStr) || !responseStr.Contains("articlecontent"))
             {
@@ -212,13 +210,13 @@ public partial class View_Support : ContentView
                 return;
             }
 
-            Dispatcher.Dispatch(new Action(() =>
+            Dispatcher.Dispatch(() =>
             {
                 tempHTMLWebViewSource.Html = "<html><body><h1 align=\"center\">" + responseObj.data.articletitle
                 + "</h1><p style=\"color: rgb(120, 144, 156);\"> Realese Date : " + responseObj.data.updatetime + " </p><p>"
                 + responseObj.data.articlecontent + "</p></body></html>";
                 webView_KnowledgeBase.Source = tempHTMLWebViewSource;
-            }));
+            });
         });
 	}
 
@@ -256,8 +254,7 @@ public partial class View_Support : ContentView
         {
 			KnowledgeBaseArticleSimpleInfo article = new KnowledgeBaseArticleSimpleInfo();
 			article.articleid = item.articleid;
-			string title = item.articletitle;
-			article.articletitle = title;
+			article.articletitle = item.articletitle;
 			showArticleInfoList.Add(article);
         }
 		Dispatcher.Dispatch(() =>
