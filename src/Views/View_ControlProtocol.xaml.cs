@@ -1,4 +1,5 @@
 using quavoza.top0CameraTool.TOP0CommonTools;
+using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 namespace quavoza.top0CameraTool.Views;
 
@@ -7,8 +8,8 @@ public partial class View_ControlProtocol : ContentView
 	public View_ControlProtocol()
 	{
 		InitializeComponent();
-		picker_IsEnableONVIF.On<Microsoft.Maui.Controls.PlatformConfiguration.iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
-		picker_IsEnableONVIFAuth.On<Microsoft.Maui.Controls.PlatformConfiguration.iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
+		picker_IsEnableONVIF.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+		picker_IsEnableONVIFAuth.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
 		TOP0CameraToolMessage.RegisterNotifyEvent(TOPInit, "CameraChange");
 		TOPInit();
 	}

@@ -12,13 +12,13 @@ public partial class View_Livestream : ContentView
     {
         InitializeComponent();
 
-        picker_FirstStreamRTMPContent.On<iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
-        picker_SecondStreamRTMPContent.On<iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
-        picker_FirstStreamRTMPEnable.On<iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
-        picker_SecondStreamRTMPEnable.On<iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
-        picker_RTSPAuth.On<iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
-        picker_SRTEnable.On<iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
-        picker_SRTEncryption.On<iOS>().SetUpdateMode(Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.UpdateMode.WhenFinished);
+        picker_FirstStreamRTMPContent.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+        picker_SecondStreamRTMPContent.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+        picker_FirstStreamRTMPEnable.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+        picker_SecondStreamRTMPEnable.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+        picker_RTSPAuth.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+        picker_SRTEnable.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
+        picker_SRTEncryption.On<iOS>().SetUpdateMode(UpdateMode.WhenFinished);
 
         TOP0CameraToolMessage.RegisterNotifyEvent(TOPInit, "CameraChange");
 
