@@ -3,6 +3,7 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using quavoza.top0CameraTool.Models.Camera;
 using quavoza.top0CameraTool.Models.Universal;
+using quavoza.top0CameraTool.Stubs;
 using quavoza.top0CameraTool.TOP0CommonTools;
 using Xunit;
 using static quavoza.top0CameraTool.Tests.StandIns;
@@ -29,7 +30,7 @@ namespace quavoza.top0CameraTool.Tests
 
         static Socket Transfer(byte[] firmware, string firmwareMD5)
         {
-            var client = new TcpClient("127.0.0.1", 5555) { ReceiveTimeout = 5000 };
+            var client = new TcpClient("127.0.0.1", CameraStandIn.UpgradePort) { ReceiveTimeout = 5000 };
             Assert.Contains("F53.HI", Exchange(client.Client, new CameraUpgradePackage { cmd = 'Q', ack = 9 }).filename);
             var ready = Exchange(client.Client, new CameraUpgradePackage { cmd = 'U', model = 4, ack = 9, filename = "top0firmware.img", filesize = firmware.Length, buf = firmwareMD5 });
             Assert.Equal(0, ready.ack);
